@@ -186,8 +186,6 @@ namespace AnalDetect2
         public unsafe void ShowMe()
         {
             int i, j;
-            Graphics g = null;
-            Pen cap = null, blue = null, green = null;
             System.Threading.ThreadStart[] Tsd = null;
             MCMC[] Atm = null;
             System.Threading.Thread[] Atrd = null;
@@ -195,7 +193,6 @@ namespace AnalDetect2
             int k;
             double av = 0.0, an = 0.0, ab = 0.0;
             double k1, k2, k3;
-            double temp;
 
             WindowState = FormWindowState.Maximized;
 
@@ -204,39 +201,9 @@ namespace AnalDetect2
             pictureBox1.Width = ClientSize.Width - buttonClose.Width;
             pictureBox1.Height = ClientSize.Height;
             pw = pictureBox1.Width; ph = pictureBox1.Height;
-            pictureBox1.Image = new Bitmap(pw, ph);
-            Brush wb = new SolidBrush(Color.White);
-            g = Graphics.FromImage(pictureBox1.Image);
-            g.FillRectangle(wb, 0, 0, pw, ph);
-
             x0 = (int)(pw * 0.10); y0 = (int)(ph * 0.85);
             x1 = (int)(pw * 0.90); y1 = (int)(ph * 0.10);
-            cap = new Pen(Color.Black, 2);
-            g.DrawRectangle(cap, x0, y1, x1 - x0, (y0 - y1));
-            // Tick marks at x = 0..10, drawn just below the axis (y = -0.02).
-            for (i = 0; i <= 10; i++) g.DrawLine(cap, xpos(i), ypos(0.0), xpos(i), ypos(-0.02));
-            g.DrawLine(cap, xpos(0.0), ypos(0.00), xpos(-0.07), ypos(0.00));
-            g.DrawLine(cap, xpos(-0.07), ypos(0.5), xpos(10.0), ypos(0.5));
-            g.DrawLine(cap, xpos(0.0), ypos(1.0), xpos(-0.07), ypos(1.00));
-            blue = new Pen(Color.Blue, 3);
-            // Plots x from 1.00 to 10.00 in steps of 0.01, drawn as 900 short line segments.
-            for (i = 100; i < 1000; i++)
-            {
-                temp = Module1.nm((double)i / 100.0, Module1.hm, Module1.ho, 0.2);
-                double v0 = temp;
-                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hm, Module1.ho, 0.2);
-                double temp1 = temp;
-                g.DrawLine(blue, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
-            }
-            green = new Pen(Color.Green, 3);
-            for (i = 100; i < 1000; i++)
-            {
-                temp = Module1.nm((double)i / 100.0, Module1.hl, Module1.hn, 0.2);
-                double v0 = temp;
-                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hl, Module1.hn, 0.2);
-                double temp1 = temp;
-                g.DrawLine(green, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
-            }
+            reference();
 
             /////  Burn-in Step  /////
             int MCMC1 = 1000;
@@ -393,6 +360,125 @@ namespace AnalDetect2
         }
 
         /// <summary>
+        /// A fresh white chart in pictureBox1 with the frame x0, y0, x1, y1 set by ShowMe.
+        /// </summary>
+        private Graphics chart()
+        {
+            Graphics g = null;
+            Pen cap = null;
+            pictureBox1.Image = new Bitmap(pw, ph);
+            Brush wb = new SolidBrush(Color.White);
+            g = Graphics.FromImage(pictureBox1.Image);
+            g.FillRectangle(wb, 0, 0, pw, ph);
+            cap = new Pen(Color.Black, 2);
+            g.DrawRectangle(cap, x0, y1, x1 - x0, (y0 - y1));
+            return g;
+        }
+        /// <summary>
+        /// The reference chart: the frame with its ticks and the smoothed detection rates of
+        /// group 1 (blue) and group 2 (green). Returns its Graphics.
+        /// </summary>
+        private unsafe Graphics reference()
+        {
+            int i;
+            Graphics g = chart();
+            Pen cap = null, blue = null, green = null;
+            double temp;
+            cap = new Pen(Color.Black, 2);
+            // Tick marks at x = 0..10, drawn just below the axis (y = -0.02).
+            for (i = 0; i <= 10; i++) g.DrawLine(cap, xpos(i), ypos(0.0), xpos(i), ypos(-0.02));
+            g.DrawLine(cap, xpos(0.0), ypos(0.00), xpos(-0.07), ypos(0.00));
+            g.DrawLine(cap, xpos(-0.07), ypos(0.5), xpos(10.0), ypos(0.5));
+            g.DrawLine(cap, xpos(0.0), ypos(1.0), xpos(-0.07), ypos(1.00));
+            blue = new Pen(Color.Blue, 3);
+            // Plots x from 1.00 to 10.00 in steps of 0.01, drawn as 900 short line segments.
+            for (i = 100; i < 1000; i++)
+            {
+                temp = Module1.nm((double)i / 100.0, Module1.hm, Module1.ho, 0.2);
+                double v0 = temp;
+                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hm, Module1.ho, 0.2);
+                double temp1 = temp;
+                g.DrawLine(blue, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
+            }
+            green = new Pen(Color.Green, 3);
+            for (i = 100; i < 1000; i++)
+            {
+                temp = Module1.nm((double)i / 100.0, Module1.hl, Module1.hn, 0.2);
+                double v0 = temp;
+                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hl, Module1.hn, 0.2);
+                double temp1 = temp;
+                g.DrawLine(green, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
+            }
+            return g;
+        }
+
+        private unsafe void buttonP_Click(object sender, System.EventArgs e)
+        {
+            Module1.hf = param(Module1.hk, "p", ref ck_p);
+        }
+        private unsafe void buttonA_Click(object sender, System.EventArgs e)
+        {
+            Module1.he = param(Module1.hj, "a", ref ck_a);
+        }
+        private unsafe void buttonB_Click(object sender, System.EventArgs e)
+        {
+            Module1.hd = param(Module1.hi, "b", ref ck_b);
+        }
+        /// <summary>
+        /// Draws the kernel density of the hg pooled draws in data on a fresh chart, over x from 0
+        /// to the largest draw, with Silverman's bandwidth 1.06 · sd · n^(-1/5). Returns the
+        /// draws' mean, writes it to fout as "name = mean" and sets ck to 1; PFs turns on once
+        /// all three parameters are done.
+        /// </summary>
+        private unsafe double param(double* data, string name, ref int ck)
+        {
+            int i, n = Module1.hg, m = 200;
+            double mean = 0.0, ss = 0.0;
+            double[] v = new double[m + 1];
+            maxV_p = data[0];
+            for (i = 0; i < n; i++) { mean += data[i]; maxV_p = Math.Max(maxV_p, data[i]); }
+            mean /= n;
+            for (i = 0; i < n; i++) ss += Module1.nq(data[i] - mean);
+            double h = 1.06 * Math.Sqrt(ss / (n - 1)) * Math.Pow(n, -0.2);
+            max_prob = 0.0;
+            for (i = 0; i <= m; i++)
+            {
+                v[i] = est_density(maxV_p * i / m, data, n, h);
+                max_prob = Math.Max(max_prob, v[i]);
+            }
+            Graphics g = chart();
+            Pen blue = new Pen(Color.Blue, 2);
+            for (i = 0; i < m; i++)
+                g.DrawLine(blue, xpos_d(maxV_p * i / m), ypos_d(v[i]), xpos_d(maxV_p * (i + 1) / m), ypos_d(v[i + 1]));
+            pictureBox1.Refresh();
+            fout.WriteLine(name + " = " + mean);
+            ck = 1;
+            buttonPFs.Enabled = ck_p == 1 && ck_a == 1 && ck_b == 1;
+            return mean;
+        }
+        /// <summary>
+        /// The reference chart with the fitted curves over it: PF1 (group 1, blue), PF2 (group 2,
+        /// green) and PF0 (red). Writes the mean of hh, where PF0 reaches 0.5, to fout.
+        /// </summary>
+        private unsafe void buttonPFs_Click(object sender, System.EventArgs e)
+        {
+            int i;
+            Graphics g = reference();
+            Pen blue = new Pen(Color.Blue, 1), green = new Pen(Color.Green, 1), red = new Pen(Color.Red, 1);
+            for (i = 0; i < 1000; i++)
+            {
+                double u = i / 100.0, w = (i + 1) / 100.0;
+                g.DrawLine(blue, xpos(u), ypos(PF1(u)), xpos(w), ypos(PF1(w)));
+                g.DrawLine(green, xpos(u), ypos(PF2(u)), xpos(w), ypos(PF2(w)));
+                g.DrawLine(red, xpos(u), ypos(PF0(u)), xpos(w), ypos(PF0(w)));
+            }
+            pictureBox1.Refresh();
+            double x50 = 0.0;
+            for (i = 0; i < Module1.hg; i++) x50 += Module1.hh[i];
+            fout.WriteLine("x50 = " + x50 / Module1.hg);
+        }
+
+        /// <summary>
         /// Saves the current chart bitmap. The image format follows the file extension the user
         /// enters.
         /// </summary>
@@ -406,7 +492,12 @@ namespace AnalDetect2
             }
             else
             {
-                pictureBox1.Image.Save(saveFileDialog2.FileName);
+                string ext = Path.GetExtension(saveFileDialog2.FileName).ToLowerInvariant();
+                ImageFormat fmt = ImageFormat.Bmp;
+                if (ext == ".png") fmt = ImageFormat.Png;
+                else if (ext == ".jpg" || ext == ".jpeg") fmt = ImageFormat.Jpeg;
+                else if (ext == ".gif") fmt = ImageFormat.Gif;
+                pictureBox1.Image.Save(saveFileDialog2.FileName, fmt);
                 MessageBox.Show(saveFileDialog2.FileName + " was saved.");
             }
         }

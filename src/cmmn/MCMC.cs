@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using AnalDetect2;
 
@@ -19,6 +20,41 @@ namespace cmmn
         public unsafe Rec* rec1;
         public unsafe Rec* rec2;
         public unsafe MyRNKISS.myrn* rn;
+        // Windows Forms under Mono is not safe from several threads at once, so every chain's
+        // progress window is used inside a lock on this one object.
+        private static readonly object ui = new object();
+
+        /// <summary>
+        /// Keeps the arguments and allocates the NSimu + 1 values of p, a and b and the chain's
+        /// random-number state, seeded from id so that the chains draw different streams.
+        /// </summary>
+        public unsafe void Init(int NSimu, int ncpu, int id, Rec* rec1, int n1, Rec* rec2, int n2)
+        {
+            this.NSimu = NSimu;
+            mcmc_id = id;
+            this.rec1 = rec1; this.n1 = n1;
+            this.rec2 = rec2; this.n2 = n2;
+            p = (double*)Module1.@new((uint)((NSimu + 1) * sizeof(double)));
+            a = (double*)Module1.@new((uint)((NSimu + 1) * sizeof(double)));
+            b = (double*)Module1.@new((uint)((NSimu + 1) * sizeof(double)));
+            rn = (MyRNKISS.myrn*)Module1.@new((uint)sizeof(MyRNKISS.myrn));
+            rn->x = 123456789u + (uint)id * 2654435761u;
+            rn->y = 362436069u + (uint)id * 2246822519u;
+            rn->z = 521288629u + (uint)id * 3266489917u;
+            rn->c = 7654321u;
+        }
+
+        /// <summary>
+        /// Frees what Init allocated (the records belong to Module1) and leaves the pointers
+        /// null, so that a second call frees nothing.
+        /// </summary>
+        public unsafe void clear_me()
+        {
+            Marshal.FreeHGlobal((IntPtr)p); p = null;
+            Marshal.FreeHGlobal((IntPtr)a); a = null;
+            Marshal.FreeHGlobal((IntPtr)b); b = null;
+            Marshal.FreeHGlobal((IntPtr)rn); rn = null;
+        }
 
         /// <summary>
         /// Log-likelihood of (p, a, b) over both record groups. Group 1 uses p as the floor of the
@@ -66,9 +102,12 @@ namespace cmmn
             int i;
             double x, r;
             DispMessage dmes = null;
-            dmes = new DispMessage();
-            dmes.Show();
-            dmes.AddMessage("MCMC-" + mcmc_id.ToString()+" started.");
+            lock (ui)
+            {
+                dmes = new DispMessage();
+                dmes.Show();
+                dmes.AddMessage("MCMC-" + mcmc_id.ToString()+" started.");
+            }
             // Index 0 holds the start point; the callers average only indices 1..NSimu.
             p[0] = p0;
             a[0] = a0;
@@ -78,7 +117,7 @@ namespace cmmn
             acpt_p = 0;
             for (i = 0; i < NSimu; i++)
             {
-                if (i % 2000 == 0) dmes.AddMessage("MCMC-" + mcmc_id.ToString()+"   " + i.ToString() + "/" + NSimu.ToString());
+                if (i % 2000 == 0) lock (ui) dmes.AddMessage("MCMC-" + mcmc_id.ToString()+"   " + i.ToString() + "/" + NSimu.ToString());
 
                 // Update p
                 x = Module1.nx(rn, p[i], sd_p);
@@ -119,7 +158,7 @@ namespace cmmn
                 if (Module1.nv(rn) < r) { b[i + 1] = x; acpt_b++; }
                 else { b[i + 1] = b[i]; }
             }
-            dmes.Close();
+            lock (ui) dmes.Close();
         }
         private void oe()
         {

@@ -203,7 +203,7 @@ namespace AnalDetect2
             pw = pictureBox1.Width; ph = pictureBox1.Height;
             x0 = (int)(pw * 0.10); y0 = (int)(ph * 0.85);
             x1 = (int)(pw * 0.90); y1 = (int)(ph * 0.10);
-            reference();
+            reference().Dispose();
 
             /////  Burn-in Step  /////
             int MCMC1 = 1000;
@@ -372,6 +372,7 @@ namespace AnalDetect2
             g.FillRectangle(wb, 0, 0, pw, ph);
             cap = new Pen(Color.Black, 2);
             g.DrawRectangle(cap, x0, y1, x1 - x0, (y0 - y1));
+            wb.Dispose(); cap.Dispose();
             return g;
         }
         /// <summary>
@@ -409,6 +410,7 @@ namespace AnalDetect2
                 double temp1 = temp;
                 g.DrawLine(green, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
             }
+            cap.Dispose(); blue.Dispose(); green.Dispose();
             return g;
         }
 
@@ -450,6 +452,7 @@ namespace AnalDetect2
             Pen blue = new Pen(Color.Blue, 2);
             for (i = 0; i < m; i++)
                 g.DrawLine(blue, xpos_d(maxV_p * i / m), ypos_d(v[i]), xpos_d(maxV_p * (i + 1) / m), ypos_d(v[i + 1]));
+            blue.Dispose(); g.Dispose();
             pictureBox1.Refresh();
             fout.WriteLine(name + " = " + mean);
             ck = 1;
@@ -472,6 +475,7 @@ namespace AnalDetect2
                 g.DrawLine(green, xpos(u), ypos(PF2(u)), xpos(w), ypos(PF2(w)));
                 g.DrawLine(red, xpos(u), ypos(PF0(u)), xpos(w), ypos(PF0(w)));
             }
+            blue.Dispose(); green.Dispose(); red.Dispose(); g.Dispose();
             pictureBox1.Refresh();
             double x50 = 0.0;
             for (i = 0; i < Module1.hg; i++) x50 += Module1.hh[i];

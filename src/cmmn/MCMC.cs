@@ -160,20 +160,20 @@ namespace cmmn
             }
             lock (ui) dmes.Close();
         }
-        private void oe()
+        private void dispose_me()
         {
             clear_me();
         }
 
-        private void of()
+        private void finalize_me()
         {
             clear_me();
         }
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing) oe();
-            else of();
+            if (disposing) dispose_me();
+            else finalize_me();
         }
 
         public void Dispose()

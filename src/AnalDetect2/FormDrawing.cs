@@ -384,7 +384,6 @@ namespace AnalDetect2
             int i;
             Graphics g = chart();
             Pen cap = null, blue = null, green = null;
-            double temp;
             cap = new Pen(Color.Black, 2);
             // Tick marks at x = 0..10, drawn just below the axis (y = -0.02).
             for (i = 0; i <= 10; i++) g.DrawLine(cap, xpos(i), ypos(0.0), xpos(i), ypos(-0.02));
@@ -395,20 +394,16 @@ namespace AnalDetect2
             // Plots x from 1.00 to 10.00 in steps of 0.01, drawn as 900 short line segments.
             for (i = 100; i < 1000; i++)
             {
-                temp = Module1.nm((double)i / 100.0, Module1.hm, Module1.ho, 0.2);
-                double v0 = temp;
-                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hm, Module1.ho, 0.2);
-                double temp1 = temp;
-                g.DrawLine(blue, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
+                double v0 = Module1.nm(i / 100.0, Module1.hm, Module1.ho, 0.2);
+                double v1 = Module1.nm((i + 1) / 100.0, Module1.hm, Module1.ho, 0.2);
+                g.DrawLine(blue, xpos(i / 100.0), ypos(v0), xpos((i + 1) / 100.0), ypos(v1));
             }
             green = new Pen(Color.Green, 3);
             for (i = 100; i < 1000; i++)
             {
-                temp = Module1.nm((double)i / 100.0, Module1.hl, Module1.hn, 0.2);
-                double v0 = temp;
-                temp = Module1.nm((double)(i + 1) / 100.0, Module1.hl, Module1.hn, 0.2);
-                double temp1 = temp;
-                g.DrawLine(green, xpos((double)i / 100.0), ypos(v0), xpos((double)(i + 1) / 100.0), ypos(temp1));
+                double v0 = Module1.nm(i / 100.0, Module1.hl, Module1.hn, 0.2);
+                double v1 = Module1.nm((i + 1) / 100.0, Module1.hl, Module1.hn, 0.2);
+                g.DrawLine(green, xpos(i / 100.0), ypos(v0), xpos((i + 1) / 100.0), ypos(v1));
             }
             cap.Dispose(); blue.Dispose(); green.Dispose();
             return g;
@@ -508,9 +503,7 @@ namespace AnalDetect2
 
         private double p_kernel(double x, double sd)
         {
-            double v;
-            v = Math.Exp(-0.5 * Module1.nq(x / sd));
-            return v;
+            return Math.Exp(-0.5 * Module1.nq(x / sd));
         }
         /// <summary>
         /// Gaussian kernel density at x with bandwidth scl. The sum is divided by n · scl · √(2π),
@@ -520,8 +513,7 @@ namespace AnalDetect2
         {
             double v = 0.0;
             for (int i = 0; i < n; i++) v += p_kernel(x - data[i], scl);
-            double v1 = v / (n * scl * Math.Sqrt(2.0 * Math.PI));
-            return v1;
+            return v / (n * scl * Math.Sqrt(2.0 * Math.PI));
         }
         /// <summary>
         /// The axis limits maxV_p and max_prob must be set to non-zero values before these mappings
@@ -553,35 +545,22 @@ namespace AnalDetect2
         /// </summary>
         private double PF1(double x)
         {
-            double dblPF;
-            double v;
-            v = Module1.hf + (1.0 - Module1.hf) * (1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd)));
-            dblPF = v;
-            return dblPF;
+            return Module1.hf + (1.0 - Module1.hf) * (1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd)));
         }
         /// <summary>
         /// The group 2 curve, which uses the mirrored floor 1 - hf.
         /// </summary>
         private double PF2(double x)
         {
-            double dblPF;
-            double sec_p;
-            double v;
-            sec_p = 1.0 - Module1.hf;
-            v = sec_p + (1.0 - sec_p) * (1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd)));
-            dblPF = v;
-            return dblPF;
+            double sec_p = 1.0 - Module1.hf;
+            return sec_p + (1.0 - sec_p) * (1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd)));
         }
         /// <summary>
         /// The same curve with no floor, so PF0(0) = 0 for a positive exponent hd.
         /// </summary>
         private double PF0(double x)
         {
-            double dblPF;
-            double v;
-            v = 1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd));
-            dblPF = v;
-            return dblPF;
+            return 1.0 - Math.Exp(-Math.Pow(x / Module1.he, Module1.hd));
         }
     }
 }

@@ -42,7 +42,7 @@ namespace AnalDetect2
             ulong t = 698769069UL * rn->z + rn->c;
             rn->c = (uint)(t >> 32);
             rn->z = (uint)t;
-            return ((double)(uint)(rn->x + rn->y + rn->z) + 0.5) / 4294967296.0;
+            return (rn->x + rn->y + rn->z + 0.5) / 4294967296.0;
         }
 
         /// <summary>
